@@ -76,6 +76,7 @@ namespace Plugin.App.Services
 				throw new ArgumentException("Заказ поступил не из фискализируемого источника");
 			if (!order.Payments.Any())
 				throw new ArgumentException("К заказу не был добавлен ни один из типов оплаты");
+			_isAvailableTime = CheckAvailableTime(order, in organization);
 			if (order.Items.OfType<IOrderProductItem>().Any(q => q.Product.OuterEconomicActivityNomenclatureCode != null))
 			{
 				return _universalCommutatorConfig.FeatureFlag

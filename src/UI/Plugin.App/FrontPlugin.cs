@@ -58,7 +58,10 @@ namespace Plugin
         }
 
         public void Run(IContainer container, CompositeDisposable subscription)
-            => container.Resolve<INomenclatureService>().Start();
+        {
+            container.Resolve<INomenclatureService>().Start();
+            container.Resolve<IFiscalizationService>().Start();
+        }
 
         public void Stop(IContainer container)
         { }

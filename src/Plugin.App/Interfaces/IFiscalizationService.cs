@@ -1,0 +1,8 @@
+namespace Plugin.App.Interfaces
+{
+    public interface IFiscalizationService
+    {
+        /// <summary>Fiscalizes every order the host closes from now on.</summary>
+        void Start();
+    }
+}

@@ -1,0 +1,67 @@
+// Replacement for the maker's plugin SDK: the class the host creates; builds the plugin's container and runs it.
+using System;
+using System.IO;
+using System.Reactive.Disposables;
+using System.Reflection;
+using Autofac;
+using Plugin.Sdk.Interfaces;
+using Plugin.Sdk.Models;
+using Plugin.Sdk.Wpf;
+using ReactiveUI;
+using Resto.Front.Api;
+using Serilog;
+
+namespace Plugin.Sdk
+{
+    public abstract class EntryPointWpfV8<TPlugin, TConstants> : Resto.Front.Api.IFrontPlugin
+        where TPlugin : Interfaces.IFrontPlugin, new()
+        where TConstants : class, IGeneralConstants, new()
+    {
+        private readonly CompositeDisposable _subscription = new CompositeDisposable();
+        private readonly TPlugin _plugin = new TPlugin();
+
+        protected EntryPointWpfV8()
+        {
+            var constants = new TConstants();
+            var terminal = new GeneralTerminalInfo(PluginContext.Integration.GetConfigsDirectoryPath());
+            var logger = GetLoggerConfiguration()
+                .WriteTo.File(Path.Combine(terminal.ConfigsDirectoryPath, "Logs", constants.PluginName + ".log"))
+                .CreateLogger();
+
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(logger).As<ILogger>();
+            builder.RegisterInstance(PluginContext.Operations).As<IOperationService>();
+            builder.RegisterInstance(PluginContext.Notifications).As<INotificationService>();
+            builder.RegisterInstance(terminal);
+            builder.RegisterInstance(constants);
+            _plugin.Configuration(builder);
+            Container = PreBuild(builder, GetType().Assembly).Build();
+
+            _plugin.Run(Container, _subscription);
+            logger.Information("Плагин {Plugin} запущен, теги {@Tags}", constants.PluginName, _plugin.GetTags(Container));
+            var assembly = GetType().Assembly;
+            _subscription.Add(PluginContext.Operations.AddButtonToPluginsMenu(constants.PluginName,
+                viewManager => SettingsWindow.Show(Container, viewManager, assembly, constants.PluginName)));
+        }
+
+        public IContainer Container { get; }
+
+        protected virtual LoggerConfiguration GetLoggerConfiguration() => new LoggerConfiguration();
+
+        /// <summary>Registers the assembly's view models, resolved by the settings window.</summary>
+        public virtual ContainerBuilder PreBuild(ContainerBuilder builder, Assembly assembly)
+        {
+            builder.RegisterAssemblyTypes(assembly)
+                .AssignableTo<IRoutableViewModel>()
+                .As<IRoutableViewModel>();
+            return builder;
+        }
+
+        public void Dispose()
+        {
+            _plugin.Stop(Container);
+            _subscription.Dispose();
+            Container.Dispose();
+        }
+    }
+}
