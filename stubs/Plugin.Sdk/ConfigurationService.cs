@@ -39,7 +39,7 @@ namespace Plugin.Sdk.Services
 
         public T Get() => _appCache.GetOrAdd(ConfigFileName, () =>
             Read(ConfigPath)
-            ?? Read(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), BaseConfigFileName))
+            ?? Read(Path.Combine(Path.GetDirectoryName(new Uri(GetType().Assembly.CodeBase).LocalPath), BaseConfigFileName))
             ?? GetDefaultConfig());
 
         public void Save(T config)

@@ -1,6 +1,8 @@
 // Replacement for the maker's plugin SDK: the class the host creates; builds the plugin's container and runs it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Reflection;
 using Autofac;
@@ -51,10 +53,22 @@ namespace Plugin.Sdk
         /// <summary>Registers the assembly's view models, resolved by the settings window.</summary>
         public virtual ContainerBuilder PreBuild(ContainerBuilder builder, Assembly assembly)
         {
-            builder.RegisterAssemblyTypes(assembly)
-                .AssignableTo<IRoutableViewModel>()
+            builder.RegisterTypes(LoadableTypes(assembly).Where(IsViewModel).ToArray())
                 .As<IRoutableViewModel>();
             return builder;
+        }
+
+        // Where WPF is missing (Mono) the views and view models don't load: there is no settings screen to register.
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException ex) { return ex.Types.Where(type => type != null); }
+        }
+
+        private static bool IsViewModel(Type type)
+        {
+            try { return typeof(IRoutableViewModel).IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
         }
 
         public void Dispose()

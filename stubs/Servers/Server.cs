@@ -30,7 +30,7 @@ namespace Servers
             Url = $"http://127.0.0.1:{port}/";
             _listener.Prefixes.Add(Url);
             Data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(
-                Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "data.json")));
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json")));
         }
 
         public string Url { get; }
