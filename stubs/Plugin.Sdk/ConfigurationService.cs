@@ -37,7 +37,7 @@ namespace Plugin.Sdk.Services
 
         private string ConfigPath => Path.Combine(_generalTerminal.ConfigsDirectoryPath, ConfigFileName);
 
-        public T Get() => _appCache.GetOrAdd(ConfigFileName, () =>
+        public T Get() => _appCache.GetOrAdd(ConfigPath, () =>
             Read(ConfigPath)
             ?? Read(Path.Combine(Path.GetDirectoryName(new Uri(GetType().Assembly.CodeBase).LocalPath), BaseConfigFileName))
             ?? GetDefaultConfig());
@@ -47,7 +47,7 @@ namespace Plugin.Sdk.Services
             Directory.CreateDirectory(_generalTerminal.ConfigsDirectoryPath);
             using (var stream = File.Create(ConfigPath))
                 Serializer.Serialize(stream, config);
-            _appCache.Add(ConfigFileName, config);
+            _appCache.Add(ConfigPath, config);
             _logger.Information("Настройки сохранены в {Path}", ConfigPath);
             ChangedSubject.OnNext(config);
         }
