@@ -30,6 +30,7 @@ namespace Plugin.Sdk
                 .WriteTo.File(Path.Combine(terminal.ConfigsDirectoryPath, "Logs", constants.PluginName + ".log"))
                 .CreateLogger();
 
+            var assembly = GetType().Assembly;
             var builder = new ContainerBuilder();
             builder.RegisterInstance(logger).As<ILogger>();
             builder.RegisterInstance(PluginContext.Operations).As<IOperationService>();
@@ -37,11 +38,10 @@ namespace Plugin.Sdk
             builder.RegisterInstance(terminal);
             builder.RegisterInstance(constants);
             _plugin.Configuration(builder);
-            Container = PreBuild(builder, GetType().Assembly).Build();
+            Container = PreBuild(builder, assembly).Build();
 
             _plugin.Run(Container, _subscription);
             logger.Information("Плагин {Plugin} запущен, теги {@Tags}", constants.PluginName, _plugin.GetTags(Container));
-            var assembly = GetType().Assembly;
             _subscription.Add(PluginContext.Operations.AddButtonToPluginsMenu(constants.PluginName,
                 viewManager => SettingsWindow.Show(Container, viewManager, assembly, constants.PluginName)));
         }

@@ -57,7 +57,6 @@ namespace Plugin.Sdk.Wpf
                 var screen = new AppRouterScreen(window);
                 var viewModel = container.Resolve<IRoutableViewModel>(
                     TypedParameter.From(viewManager), TypedParameter.From<IScreen>(screen));
-                screen.Router.NavigationStack.Add(viewModel);
                 var view = ViewLocator.Current.ResolveView(viewModel);
                 view.ViewModel = viewModel;
                 window.Content = view;
