@@ -1,5 +1,4 @@
 // Replacement for the maker's plugin SDK: the settings window opened from the plugins menu (WPF).
-using System;
 using System.Reactive.Concurrency;
 using System.Reflection;
 using System.Threading;
@@ -55,13 +54,16 @@ namespace Plugin.Sdk.Wpf
                 var window = new AppRouter { Title = title, Width = 600, Height = 450 };
                 RxApp.MainThreadScheduler = new DispatcherScheduler(window.Dispatcher);
                 var screen = new AppRouterScreen(window);
-                var viewModel = container.Resolve<IRoutableViewModel>(
-                    TypedParameter.From(viewManager), TypedParameter.From<IScreen>(screen));
-                var view = ViewLocator.Current.ResolveView(viewModel);
-                view.ViewModel = viewModel;
-                window.Content = view;
-                window.ShowDialog();
-                (viewModel as IDisposable)?.Dispose();
+                // The scope disposes the view model when the window closes; the container would keep it until the plugin stops.
+                using (var scope = container.BeginLifetimeScope())
+                {
+                    var viewModel = scope.Resolve<IRoutableViewModel>(
+                        TypedParameter.From(viewManager), TypedParameter.From<IScreen>(screen));
+                    var view = ViewLocator.Current.ResolveView(viewModel);
+                    view.ViewModel = viewModel;
+                    window.Content = view;
+                    window.ShowDialog();
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
