@@ -189,12 +189,12 @@ namespace Plugin.App.Services
 
 		private void SpreadDiscountOnOrder(ref SaleRequest cheque, long totalDiscount)
 		{
-			var totalCost = cheque.SaleParams.Items.Sum(item => item.Price * (item.Amount / 1000) - item.Discount);
+			var totalCost = cheque.SaleParams.Items.Sum(item => item.Price - item.Discount);
 			var shareDiscount = 0L;
 			foreach (var item in cheque.SaleParams.Items)
 			{
 				// добавить скидку к ценам товаров, в процентном соотношении, разделив эту скидку от всей цены заказа
-				var discount = (long)Math.Truncate((decimal)(item.Price * (item.Amount / 1000) - item.Discount ) /
+				var discount = (long)Math.Truncate((decimal)(item.Price - item.Discount ) /
 					totalCost * totalDiscount);
 				item.Discount += discount;
 				shareDiscount += discount;
@@ -205,7 +205,7 @@ namespace Plugin.App.Services
 				_logger.Fatal("Остаточная скидка была равной {RemDiscount}", remDiscount);
 			while (remDiscount > 0)
 			{
-				var item = cheque.SaleParams.Items.FindLast(item => item.Discount < item.Price * (item.Amount / 1000));
+				var item = cheque.SaleParams.Items.FindLast(item => item.Discount < item.Price);
 				if (item is null)
 				{
 					_logger.Fatal(
@@ -213,7 +213,7 @@ namespace Plugin.App.Services
 					break;
 				}
 
-				var diff = Math.Min(remDiscount, item.Price * (item.Amount / 1000) - item.Discount);
+				var diff = Math.Min(remDiscount, item.Price - item.Discount);
 				item.Discount += diff;
 				remDiscount -= diff;
 			}
@@ -243,7 +243,7 @@ namespace Plugin.App.Services
 				Label = value.Label,
 			};
 			if (value.FullAmountOrder > decimal.Zero)
-				item.Other = (value.AmountCert * (value.FullAmountPosition / value.FullAmountOrder)).toTiins();
+				item.Other = (value.AmountCert * (value.ResultAmount / value.FullAmountOrder)).toTiins();
 			else
 				item.Other = 0;
 			if (item.Other > 0)

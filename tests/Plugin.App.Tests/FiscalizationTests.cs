@@ -64,6 +64,18 @@ namespace Plugin.App.Tests
                 Assert.Equal(new[] { 1607143L, 1071429L, 321428L }, items.Select(item => item.Other));
                 Assert.Equal(new[] { 1071428L, 714285L, 214287L }, items.Select(item => item.Discount));
                 Assert.Equal(1200000L, items[2].Price);
+
+                // Price is the line's whole cost: a weighed half and two units of the same cost share the bonus equally.
+                var weighed = Item(1, 20000);
+                weighed.Amount = 0.5m;
+                var twoUnits = Item(2, 20000);
+                twoUnits.Amount = 2;
+                sale = terminal.Close(Build(new Order(), new[] { Pay(PaymentTypeKind.External, 10000, "SailPlay"), Pay(PaymentTypeKind.Cash, 30000) }, weighed, twoUnits));
+                Assert.Equal(new[] { 500000L, 500000L }, sale.SaleParams.Items.Select(item => item.Discount));
+
+                // A certificate is shared by what each line costs after its discount, so no line goes below zero.
+                sale = terminal.Close(Build(new Order(), new[] { Pay(PaymentTypeKind.Unknown, 11000, "Сертификат #2") }, Item(1, 10000, 1000), Item(2, 10000)));
+                Assert.Equal(new[] { 100000L, 1000000L }, sale.SaleParams.Items.Select(item => item.Other));
             }
         }
 

@@ -5,6 +5,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using System.Windows;
 using System.Windows.Threading;
@@ -162,14 +163,14 @@ namespace Plugin.App.Wpf.ViewModels
                     {
                         IsWaiting = Visibility.Visible;
                         WaitingMessage = "Проверка подключения к UniversalCommunicator";
-                        var uc = new UniversalCommunicatorClient(_logger, ucConfig);
+                        var uc = await Task.Run(() => new UniversalCommunicatorClient(_logger, ucConfig));
                         _universalCommunicatorConfigurationService.Save(ucConfig);
 
                         WaitingMessage = "Проверка подключения к сервису Bellissimo";
                         var ocb = new OrganizationClient(bellissimoConfig, _logger, _appCache);
                         var menuItemsClient = new MenuItemsClient(bellissimoConfig, _logger, _appCache);
-                        var organizationDto = ocb.GetOrganization();
-                        if (menuItemsClient.GetMenuItems().FirstOrDefault() == null || organizationDto == null)
+                        var organizationDto = await Task.Run(() => ocb.GetOrganization());
+                        if (await Task.Run(() => menuItemsClient.GetMenuItems().FirstOrDefault()) == null || organizationDto == null)
                         {
                             throw new Exception("Не корректные настройки для подключения к сервису Bellissimo");
                         }
