@@ -36,7 +36,6 @@ namespace Plugin.App.Services
 			IOperationService operationService,
 			IOrganizationClient organization,
 			IAppCache cache,
-			UniversalCommunicatorPluginConfigurationService universalCommutatorConfig,
 			ILogger logger,
 			BellissimoPluginConfigurationService bellissimoConfigurationService,
 			UniversalCommunicatorPluginConfigurationService universalCommunicatorConfigurationService)
