@@ -163,13 +163,13 @@ namespace Plugin.App.Wpf.ViewModels
                     {
                         IsWaiting = Visibility.Visible;
                         WaitingMessage = "Проверка подключения к UniversalCommunicator";
-                        var uc = await Task.Run(() => new UniversalCommunicatorClient(_logger, ucConfig));
+                        await Task.Run(() => new UniversalCommunicatorClient(_logger, ucConfig));
                         _universalCommunicatorConfigurationService.Save(ucConfig);
 
                         WaitingMessage = "Проверка подключения к сервису Bellissimo";
-                        var ocb = new OrganizationClient(bellissimoConfig, _logger, _appCache);
+                        var organizationClient = new OrganizationClient(bellissimoConfig, _logger, _appCache);
                         var menuItemsClient = new MenuItemsClient(bellissimoConfig, _logger, _appCache);
-                        var organizationDto = await Task.Run(() => ocb.GetOrganization());
+                        var organizationDto = await Task.Run(() => organizationClient.GetOrganization());
                         if (await Task.Run(() => menuItemsClient.GetMenuItems().FirstOrDefault()) == null || organizationDto == null)
                         {
                             throw new Exception("Не корректные настройки для подключения к сервису Bellissimo");

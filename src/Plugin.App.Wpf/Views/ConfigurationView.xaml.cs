@@ -93,8 +93,7 @@ namespace Plugin.App.Wpf.Views
                      .DisposeWith(disposable);
             });
 
-            var locator = Splat.Locator.Current;
-            locator?.GetService<ResourceService>()?.SetTheme(this.Resources);
+            Locator.Current?.GetService<ResourceService>()?.SetTheme(Resources);
         }
 
         object IViewFor.ViewModel
